@@ -38,8 +38,8 @@ namespace XNAKeyboard
 		public Dictionary<MouseButtons, float> mMouseCache;
 
 		/// <summary>
-		/// Seeds the old states from a real read, so the first Update compares against actual input
-		/// rather than a default state.
+		/// Seeds the current states from a real read, which the first Update hands on to the old
+		/// states, so it compares against actual input rather than a default state.
 		/// </summary>
 		public override void Initialize()
 		{
@@ -47,15 +47,15 @@ namespace XNAKeyboard
 			mGamePadCache = new Dictionary<Buttons, float>[]{new Dictionary<Buttons, float>(), 
 				new Dictionary<Buttons, float>(), new Dictionary<Buttons, float>(),new Dictionary<Buttons, float>()};
 			for (int i = 0; i < mMaxInputs; i++)
-				mOldGamePadState[i] = GamePad.GetState((PlayerIndex)Enum.GetValues(typeof(PlayerIndex)).GetValue(i));
+				mCurrentGamePadState[i] = GamePad.GetState((PlayerIndex)Enum.GetValues(typeof(PlayerIndex)).GetValue(i));
 
 
             //Keyboard
-            mOldKeyboardState = Keyboard.GetState();
+            mCurrentKeyboardState = Keyboard.GetState();
             mKeyboardCache = new Dictionary<Keys, float>();
 
 			//Mouse
-			mOldMouseState = Mouse.GetState();
+			mCurrentMouseState = Mouse.GetState();
 			mMouseCache = new Dictionary<MouseButtons, float>();
 
 			base.Initialize();
