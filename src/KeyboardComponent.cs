@@ -233,19 +233,17 @@ namespace XNAKeyboard
                 backgroundAlpha -= (percentOfSecond / 0.5f) / 0.5f;
             }
 
-            // This test runs before the clamp below, so it compares the unclamped value. It
-            // succeeds only when the scale lands exactly on 0, or when it was clamped to 0 on an
-            // earlier frame and did not change.
-            if (backgroundScale == 0)
-            {
-                Visible = false;
-            }
-            
-
             // The clamps keep the animation within range and let the equality checks against 0 and
             // 1 elsewhere succeed once the animation ends.
             backgroundScale = MathHelper.Clamp(backgroundScale, 0, 1);
             backgroundAlpha = MathHelper.Clamp(backgroundAlpha, 0, 0.5f);
+
+            // This test runs after the clamp, so the panel hides once the closing animation has
+            // scaled it down to 0.
+            if (backgroundScale == 0)
+            {
+                Visible = false;
+            }
 
             base.Update(gameTime);
         }

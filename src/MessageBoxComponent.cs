@@ -93,12 +93,12 @@ namespace XNAKeyboard
                 backgroundAlpha -= delta / 0.35f;
 			}
 
-			if (backgroundScale == 0.0f)
-				Visible = false;
-
 			backgroundScale = MathHelper.Clamp(backgroundScale, 0.0f, 1.0f);
 			// Alpha is capped at 0.5, so the dimmed backdrop always stays half transparent.
 			backgroundAlpha = MathHelper.Clamp(backgroundAlpha, 0.0f, 0.5f);
+
+			if (backgroundScale == 0.0f)
+				Visible = false;
 
 			//Handle input
 			if (backgroundScale == 1.0f && msgButtons != MessageBoxButtons.None)

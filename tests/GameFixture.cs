@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,6 +17,11 @@ namespace XNAKeyboard.Tests
     /// </summary>
     public class GameFixture : IDisposable
     {
+        /// <summary>
+        /// A quarter of a second: long enough for one Update to open either panel fully.
+        /// </summary>
+        public static readonly GameTime Frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.25));
+
         readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         readonly Thread thread;
 
@@ -54,6 +60,38 @@ namespace XNAKeyboard.Tests
                 done.Wait();
             }
             error?.Throw();
+        }
+
+        /// <summary>
+        /// One frame: the keys and the pad buttons of player one that are down are set through the
+        /// InputState's state fields, the last frame's states become the old ones, and the
+        /// component updates.
+        /// </summary>
+        public void Step(InputState input, GameComponent component, Keys[] keys, params Buttons[] buttons)
+        {
+            Run(() =>
+            {
+                input.mOldKeyboardState = input.mCurrentKeyboardState;
+                input.mCurrentKeyboardState = new KeyboardState(keys);
+                input.mOldGamePadState[0] = input.mCurrentGamePadState[0];
+                input.mCurrentGamePadState[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, buttons);
+                component.Update(Frame);
+            });
+        }
+
+        /// <summary>
+        /// A frame with the keys down, then a frame with them up.
+        /// </summary>
+        public void Press(InputState input, GameComponent component, params Keys[] keys)
+        {
+            Step(input, component, keys);
+            Step(input, component, new Keys[0]);
+        }
+
+        public void Press(InputState input, GameComponent component, Buttons button)
+        {
+            Step(input, component, new Keys[0], button);
+            Step(input, component, new Keys[0]);
         }
 
         public void Dispose()
