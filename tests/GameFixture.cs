@@ -11,7 +11,8 @@ using Xunit;
 namespace XNAKeyboard.Tests
 {
     /// <summary>
-    /// One real Game with an 800x600 GraphicsDevice for the whole test run. It lives on its own
+    /// One real Game for the whole test run: the example game, with its 800x600 GraphicsDevice and
+    /// its own components. Tests add their components beside those. It lives on its own
     /// thread, and every test hands its work to that thread through Run, so all GL work stays on
     /// the thread that made the Game.
     /// </summary>
@@ -37,11 +38,7 @@ namespace XNAKeyboard.Tests
             thread.Start();
             Run(() =>
             {
-                Game = new Game();
-                GraphicsDeviceManager graphics = new GraphicsDeviceManager(Game);
-                graphics.PreferredBackBufferWidth = 800;
-                graphics.PreferredBackBufferHeight = 600;
-                Game.Content.RootDirectory = "Content";
+                Game = new ExampleGame();
                 Game.RunOneFrame();
             });
         }
