@@ -84,7 +84,7 @@ namespace XNAKeyboard
 						// A held button adds this frame's time, and any frame it is up resets its
 						// count to zero.
 						if (this.IsGamePadButtonDown(b, (PlayerIndex)Enum.GetValues(typeof(PlayerIndex)).GetValue(i)))
-							mGamePadCache[i][b] += delta;
+							mGamePadCache[i][b] = mGamePadCache[i].GetValueOrDefault(b) + delta;
 						else
 							mGamePadCache[i][b] = 0.0f;
 					}
@@ -101,7 +101,7 @@ namespace XNAKeyboard
 			foreach (Keys key in Enum.GetValues(typeof(Keys)))
 			{
                     if (this.IsKeyDown(key))
-                        mKeyboardCache[key] += delta;
+                        mKeyboardCache[key] = mKeyboardCache.GetValueOrDefault(key) + delta;
                     else
                         mKeyboardCache[key] = 0.0f;
 			}

@@ -119,7 +119,7 @@ namespace XNAKeyboard
         /// </summary>
         private void ReadXmlConfig()
         {
-            XmlTextReader reader = new XmlTextReader("KeyboardComponentConfig.xml");
+            using XmlTextReader reader = new XmlTextReader("KeyboardComponentConfig.xml");
             // Clearing the resolver stops the reader from fetching external entities or DTDs that
             // the config file refers to.
             reader.XmlResolver = null;

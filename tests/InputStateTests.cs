@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -22,6 +24,21 @@ namespace XNAKeyboard.Tests
             {
                 InputState input = new InputState(fixture.Game);
                 fixture.Game.Components.Add(input);
+
+                // A key already held at the first Update, put where MonoGame's window keeps the
+                // keys that are down: its held time starts then and grows each frame.
+                List<Keys> keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                keysDown.Add(Keys.A);
+                try
+                {
+                    input.Update(GameFixture.Frame);
+                    input.Update(GameFixture.Frame);
+                    Assert.Equal(0.5f, input.TimeKeyDown(Keys.A));
+                }
+                finally
+                {
+                    keysDown.Remove(Keys.A);
+                }
 
                 input.mOldKeyboardState = new KeyboardState();
                 input.mCurrentKeyboardState = new KeyboardState(Keys.A);
