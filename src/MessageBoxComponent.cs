@@ -47,13 +47,13 @@ namespace XNAKeyboard
 
 		#endregion
 
-		public MessageBoxComponent(Microsoft.Xna.Framework.Game game)
+		public MessageBoxComponent(Game game)
 			: base(game)
 		{
 			// Registers its own InputState with the game, so input is polled whether or not the
 			// caller adds one.
 			inputState = new InputState(game);
-			base.Game.Components.Add(inputState);
+			Game.Components.Add(inputState);
 		}
 
 		public override void Initialize()
