@@ -1092,7 +1092,7 @@ namespace XNAKeyboard
                 }
                 else
                 {
-                    if (!(textHeight + size.Y < maxTextHeight))
+                    if (textHeight + size.Y >= maxTextHeight)
                     {
                         break;
                     }
